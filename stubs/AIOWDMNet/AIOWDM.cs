@@ -57,10 +57,10 @@ namespace AIOWDMNet
 				return 0xFF;
 			if (Register == 6 || Register == 7)
 				Triggered.Remove(CardNum);
-			Stopwatch sinceTrigger;
-			if (Register == 4 && Triggered.TryGetValue(CardNum, out sinceTrigger) && sinceTrigger.ElapsedMilliseconds >= TimeoutMs)
+			if (Register != 4)
 				return 0;
-			return (ushort)(Register == 4 ? 1 : 0);
+			Stopwatch sinceTrigger;
+			return (ushort)(Triggered.TryGetValue(CardNum, out sinceTrigger) && sinceTrigger.ElapsedMilliseconds >= TimeoutMs ? 0 : 1);
 		}
 
 		/* a write to register 6 triggers the watchdog: arms it and restarts its timeout */
