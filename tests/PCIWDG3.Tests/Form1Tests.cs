@@ -29,9 +29,9 @@ namespace PCIWDG3.Tests
 			return form.Controls[name];
 		}
 
-		static bool WatchdogOkay()	// bit 0 of the status register is clear once the watchdog timed out
+		static bool WatchdogOkay(int card = 0)	// bit 0 of the status register is clear once the watchdog timed out
 		{
-			return (AIOWDM.RelInPortB(0, 4) & 0x01) == 1;
+			return (AIOWDM.RelInPortB(card, 4) & 0x01) == 1;
 		}
 
 		static void PumpUntil(Func<bool> done)
@@ -48,6 +48,7 @@ namespace PCIWDG3.Tests
 		[InlineData(null, "PCI-WDG-CSM Watchdog Card", "This program demonstrates")]
 		[InlineData(",", "No Card Found", "No cards were found!")]	// an empty value would unset the variable: a lone comma lists no card
 		[InlineData("1234", "No Valid Card Found.", "No valid card was found!")]
+		[InlineData("1234,22C0", "PCI-WDG-CSM Watchdog Card", "This program demonstrates")]
 		public void StartShowsTheCardFound(string cards, string name, string status)
 		{
 			Environment.SetEnvironmentVariable("AIOWDM_CARDS", cards);
@@ -60,6 +61,7 @@ namespace PCIWDG3.Tests
 		[Fact]
 		public void TestRunsUntilTheWatchdogTimesOutThenDisablesIt()
 		{
+			Environment.SetEnvironmentVariable("AIOWDM_CARDS", "1234,22C0");	// the watchdog card second: the test must run on card 1
 			Form1 form = Shown();
 			Button button = (Button)Find(form, "btnPerformIO");
 			Control update = Find(form, "textBoxUpdate");
@@ -69,8 +71,9 @@ namespace PCIWDG3.Tests
 			PumpUntil(() => update.Text == " Watchdog Timed Out");
 			Assert.Equal(" Watchdog Timed Out", update.Text);
 			Assert.Equal("Test", button.Text);
-			PumpUntil(WatchdogOkay);
-			Assert.True(WatchdogOkay());
+			Assert.False(WatchdogOkay(1));
+			PumpUntil(() => WatchdogOkay(1));
+			Assert.True(WatchdogOkay(1));
 			form.Close();
 		}
 

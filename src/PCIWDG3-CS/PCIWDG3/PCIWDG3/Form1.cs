@@ -234,18 +234,22 @@ namespace DIO
 			else  // we found some valid WDM cards
 			{
 				// find a valid card in the system
-				Status = AIOWDM.QueryCardInfo(CardNum, out DeviceID, out BaseAddress, out MemOrPort, out CardName);
-
-				switch (DeviceID)
+				for (i = 0; (i < NumCards) && (!FoundCard); i++)
 				{
-					case 0x22C0:
-						labelCardName.Text = "PCI-WDG-CSM Watchdog Card";
-						textBoxWatchdog.Text = " Watchdog Status";
-						CardData.IsValid = true;
-						CardData.DeviceID = DeviceID;
-						CardData.Base = BaseAddress;
-						FoundCard = true;
-						break;
+					Status = AIOWDM.QueryCardInfo(i, out DeviceID, out BaseAddress, out MemOrPort, out CardName);
+
+					switch (DeviceID)
+					{
+						case 0x22C0:
+							labelCardName.Text = "PCI-WDG-CSM Watchdog Card";
+							textBoxWatchdog.Text = " Watchdog Status";
+							CardData.IsValid = true;
+							CardData.DeviceID = DeviceID;
+							CardData.Base = BaseAddress;
+							CardNum = i;
+							FoundCard = true;
+							break;
+					}
 				}
 			}
 			// came from no cards found code block
