@@ -213,7 +213,7 @@ namespace DIO
 			uint MemOrPort;
 			string CardName;
 
-			MemOrPort = (uint)(0x100);
+			MemOrPort = 0x100;
 			CardData.IsValid = false;
 			CardData.IsSelected = false;
 			CardData.DeviceID = 0;
