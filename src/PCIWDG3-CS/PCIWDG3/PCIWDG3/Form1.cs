@@ -280,7 +280,6 @@ namespace DIO
 		private void UpdateState()
 		{
 			ushort data;
-			string LoopString;
 			switch (State)
 			{
 				case 0:	    /*** prepare for a test ***/
@@ -300,8 +299,7 @@ namespace DIO
 					{
 						State++;
 					}
-					LoopString = Convert.ToString(Loop);
-					textBoxUpdate.Text = " Updating counter 1 ... loop number: " + LoopString;
+					textBoxUpdate.Text = " Updating counter 1 ... loop number: " + Convert.ToString(Loop);
 					break;
 				case 2:	    /*** Check for timeout ***/
 					data = AIOWDM.RelInPortB(CardNum, Offset + 4);
